@@ -149,13 +149,15 @@ namespace DalraRio
 
         protected override void OnTick(EventArgs e)
         {
+			int relSystemIdleTime = GetRelativeSystemIdleTime();
+
 			//Check system idle time conditions
 			if (m_SystemInterval > 0 &&
-				m_SystemInterval <= GetRelativeSystemIdleTime() )
+				m_SystemInterval <= relSystemIdleTime )
 			{
 				// Fires only within Precision of the threshold; with 5000 and 10, at 5000 to 5010
 				// ms, so it fires once per idle period.
-				if ((GetRelativeSystemIdleTime() - m_SystemInterval) <= Precision)
+				if ((relSystemIdleTime - m_SystemInterval) <= Precision)
 				{
 					OnSystemIdle(e);
 
