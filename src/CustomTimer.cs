@@ -95,7 +95,7 @@ namespace DalraRio
 					components.Dispose();
 				}
 			}
-			this.m_Enabled = false;
+			this.Stop();
 			base.Dispose(disposing);
 		}
 
@@ -110,8 +110,8 @@ namespace DalraRio
 
 		public void Start()
 		{
-			// Start always creates a new thread; calling it while one runs leaves two loops
-			// ticking.
+			// Start always creates a new thread; a loop whose thread is no longer timerThread ends
+			// after its sleep, so only one loop ticks.
 			m_Enabled = true;
 			try
 			{
@@ -127,11 +127,11 @@ namespace DalraRio
 		public void Stop()
 		{
 			// Clearing the flag ends the loop after its current sleep; a suspended thread is
-			// resumed so it can see the flag and exit.
+			// resumed, even while its suspension is still pending, so it can see the flag and exit.
 			m_Enabled = false;
 			try
 			{
-				if (timerThread != null && timerThread.IsAlive && timerThread.ThreadState == ThreadState.Suspended)
+				if (timerThread != null && timerThread.IsAlive && (timerThread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
 					timerThread.Resume();
 			}
 			catch
@@ -165,12 +165,12 @@ namespace DalraRio
 		{
 			// The loop re-reads m_Enabled after each sleep, so stopping takes up to one Interval
 			// to take effect.
-			while (this.m_Enabled && timerThread.IsAlive)
+			while (this.m_Enabled && timerThread == Thread.CurrentThread)
 			{
 				try
 				{
 					Thread.Sleep(m_Interval);
-					if (this.m_Enabled)
+					if (this.m_Enabled && timerThread == Thread.CurrentThread)
 					{
 						// A single static lock serialises Tick across all timer instances in the
 						// process.

@@ -29,8 +29,7 @@ namespace DalraRio
 
 		#region Granularity member
 		/// <summary>
-		/// Tick period in milliseconds and also the width of the window in which SystemIdle may
-		/// fire.
+		/// Tick period in milliseconds.
 		/// </summary>
 		int Precision = 10; 
 
@@ -155,14 +154,11 @@ namespace DalraRio
 			if (m_SystemInterval > 0 &&
 				m_SystemInterval <= relSystemIdleTime )
 			{
-				// Fires only within Precision of the threshold; with 5000 and 10, at 5000 to 5010
-				// ms, so it fires once per idle period.
-				if ((relSystemIdleTime - m_SystemInterval) <= Precision)
+				// Fires on the first tick past the threshold, however late, so it fires once per
+				// idle period.
+				if (!m_SystemIdleWasFired)
 				{
 					OnSystemIdle(e);
-
-					// Sleeping past the window keeps the next tick from firing again.
-					Thread.Sleep(Precision);
 
 					m_SystemIdleWasFired = true;
 				}

@@ -118,8 +118,7 @@ namespace DalraRio
 			Thread.Sleep(600);
 			Assert.Equal(0, m_Idle);
 			m_Timer.Resume();
-			m_Timer.ResetSystemIdleTime();
-			Thread.Sleep(600);
+			Thread.Sleep(100);
 			Assert.Equal(1, m_Idle);
 		}
 
@@ -149,6 +148,26 @@ namespace DalraRio
 			Assert.DoesNotContain(Thread.CurrentThread.ManagedThreadId, ticker.TickThreads);
 			Assert.Single(new HashSet<int>(ticker.TickThreads));
 			Assert.Equal(1, ticker.StoppedCount);
+			Ticker disposed = new Ticker();
+			disposed.Start();
+			Thread.Sleep(100);
+			disposed.Pause();
+			disposed.Dispose();
+			Thread.Sleep(200);
+			Assert.Equal(1, disposed.StoppedCount);
+		}
+
+		[Fact]
+		public void ReenablingWithinAnIntervalLeavesOneWorkerTicking()
+		{
+			Ticker ticker = new Ticker();
+			ticker.Enabled = true;
+			ticker.Enabled = false;
+			ticker.Enabled = true;
+			Thread.Sleep(1000);
+			ticker.Stop();
+			Assert.InRange(ticker.TickThreads.Count, 10, 20);
+			Assert.Single(new HashSet<int>(ticker.TickThreads));
 		}
 	}
 }
