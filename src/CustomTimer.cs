@@ -115,8 +115,7 @@ namespace DalraRio
 			m_Enabled = true;
 			try
 			{
-				ThreadStart job = new ThreadStart(ThreadJob);
-				timerThread = new Thread(job);
+				timerThread = new Thread(new ThreadStart(ThreadJob));
 				timerThread.Start();
 			}
 			catch

@@ -113,9 +113,7 @@ namespace DalraRio
 			TimeSpan deltaSystemIdleTime = DateTime.Now.Subtract(m_SystemIdleStartDateTime);
 			// Takes the smaller of real idle time and time since reset; for example 9000 ms idle
 			// but reset 3000 ms ago gives 3000.
-			int relSystemIdleTime = Math.Min(GetSystemIdleTime(), (int)deltaSystemIdleTime.TotalMilliseconds);
-
-			return relSystemIdleTime;
+			return Math.Min(GetSystemIdleTime(), (int)deltaSystemIdleTime.TotalMilliseconds);
 		}
 
 		public void ResetSystemIdleTime()
