@@ -1,14 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace DalraRio
 {
 	[ToolboxItem(true)]
 	public class IdleTimer : CustomTimer
 	{
-		#region Native void
+		#region Native methods
 		[StructLayout(LayoutKind.Sequential)]
 		struct LastInputInfo
 		{
@@ -38,7 +37,7 @@ namespace DalraRio
 		#region Idle interval
 		volatile bool m_SystemIdleWasFired = false;
 		int m_SystemInterval = 5000;
-		[Description("The time interval of system-wide idle in milliseconds. When this interval of idle is expired then the OnSystemIdle event is fired."),]
+		[Description("The time interval of system-wide idle in milliseconds. When this interval of idle is expired then the OnSystemIdle event is fired.")]
 		public int SystemInterval
 		{
 			get
